@@ -1201,6 +1201,11 @@ public partial class GameManager : MonoBehaviour
         UIButtonWasClicked();
     }
 
+    void SetActiveYesAndNoButtons(bool _to)
+    {
+        GetComponentByTag("yesAndNoButtons").gameObject.SetActive(_to);
+    }
+
     public void TapEchoGraph()
     {
         UIButtonWasClicked();
