@@ -134,6 +134,7 @@ public partial class GameManager : MonoBehaviour
     {
         // Setting our instance of the GameManager to this singleton
         Instance = this;
+        saveFilePath = Path.Combine(Application.persistentDataPath, "SaveData.json");
 
         // Cache the main camera and the player
         mainCam = GetComponent<Camera>();
@@ -610,7 +611,18 @@ public partial class GameManager : MonoBehaviour
 
     public GameObject GetClosestCurio()
     {
-        return this.gameObject;
+        GameObject closestCurio = null;
+        float shortestDistance = float.MaxValue;
+        Collider2D[] cols = Physics2D.OverlapCircleAll(player.transform.position, 999f, layerMask: 64);
+        for (int i = 0; i < cols.Length; i++)
+        {
+            if (Vector2.Distance(cols[i].transform.position, player.transform.position) < shortestDistance)
+            {
+                closestCurio = cols[i].gameObject;
+                shortestDistance = Vector2.Distance(cols[i].transform.position, player.transform.position);
+            }
+        }
+        return closestCurio;
     }
     public float GetPlayerSpeed()
     {
@@ -732,10 +744,11 @@ public partial class GameManager : MonoBehaviour
                 break;
             }
         }
-        // An unknown tag only logs; the next line then reads from a null scene.
+        // An unknown tag only logs and leaves the image as it is.
         if (specialHScene == null) 
         {
             Debug.LogError("Did not recognize: " + _hSceneTag);
+            return;
         }
 
         ((Image)GetComponentByTag("echoGraphDisplayImage")).sprite = specialHScene.hSceneImage;
@@ -937,8 +950,7 @@ public partial class GameManager : MonoBehaviour
         // shows as 00:01:15.<size=15>250</size>.
         int milliseconds = (int)((seconds - wholeSeconds) * 1000f);
         TimeSpan time = TimeSpan.FromSeconds(wholeSeconds).Add(TimeSpan.FromMilliseconds(milliseconds));
-        // D2 is a minimum width, so three-digit milliseconds show all three digits.
-        return string.Format("{0:D2}:{1:D2}:{2:D2}.<size=15>{3:D2}</size>", time.Hours, time.Minutes, time.Seconds, time.Milliseconds);
+        return string.Format("{0:D2}:{1:D2}:{2:D2}.<size=15>{3:D3}</size>", time.Hours, time.Minutes, time.Seconds, time.Milliseconds);
     }
 
     public void ClickStartButton()
@@ -1149,6 +1161,12 @@ public partial class GameManager : MonoBehaviour
     {
         CastAudioClip(GetAudioClipByName("PayOutMissionSound"), playerAgent.transform.position);
 
+        // Your cut of the mission treasure, the rest is the salvor's
+        int yourTreasure = Mathf.RoundToInt(currentMissionTreasure * gameData.yourPercentageCut);
+        gameData.treasureCount += yourTreasure;
+        gameData.salvorTreasureCount += currentMissionTreasure - yourTreasure;
+        currentMissionTreasure = 0;
+        UpdateMechanicStatUI(1);
         CheckFoodEat();
         StartCoroutine(PostGame());
         
@@ -1699,18 +1717,18 @@ public partial class GameManager : MonoBehaviour
 
         for (int i = 0; i < holeRadiusPixels; i++)
         {
-            // Clamped to the texture size, so a hole near the edge paints the border pixels again
+            // Clamped to the last pixel, so a hole near the edge paints the border pixels again
             // instead of wrapping.
-            int rowX1 = Mathf.Clamp(pixelCoords.x + i, 0, pixelScale.x);
-            int rowX2 = Mathf.Clamp(pixelCoords.x - i, 0, pixelScale.x);
+            int rowX1 = Mathf.Clamp(pixelCoords.x + i, 0, pixelScale.x - 1);
+            int rowX2 = Mathf.Clamp(pixelCoords.x - i, 0, pixelScale.x - 1);
             // Half-height of the circle at column offset i from r² = i² + h². Example: radius 10
             // px at i = 6 gives sqrt(100-36) = 8.
             int pillarHeight = Mathf.RoundToInt(Mathf.Sqrt(holeRadiusPixels * holeRadiusPixels - i * i));
 
             for (int j = 0; j < pillarHeight; j++)
             {
-                int pillarY1 = Mathf.Clamp(pixelCoords.y + j, 0, pixelScale.y);
-                int pillarY2 = Mathf.Clamp(pixelCoords.y - j, 0, pixelScale.y);
+                int pillarY1 = Mathf.Clamp(pixelCoords.y + j, 0, pixelScale.y - 1);
+                int pillarY2 = Mathf.Clamp(pixelCoords.y - j, 0, pixelScale.y - 1);
                 fogOfWarTexture.SetPixel(rowX1, pillarY1, Color.black);
                 fogOfWarTexture.SetPixel(rowX2, pillarY1, Color.black);
                 fogOfWarTexture.SetPixel(rowX1, pillarY2, Color.black);
@@ -1789,6 +1807,11 @@ public partial class GameManager : MonoBehaviour
     #region Auto Pilot
     void SetAutoPilot(bool _to)
     {
+        autoPilot = _to;
+        if (_to)
+        {
+            StartCoroutine(FindNearestCurio());
+        }
     }
     void OnDrawGizmos()
     {
