@@ -1864,6 +1864,11 @@ public partial class GameManager : MonoBehaviour
 
                 }
                 yield return new WaitForSeconds(UnityEngine.Random.Range(1f, 2f));
+                // A click during the wait turned autopilot off, so the player's destination stands.
+                if (!autoPilot)
+                {
+                    yield break;
+                }
                 if (closestPoint == null)
                 {
 
