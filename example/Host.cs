@@ -311,6 +311,12 @@ public class Host
         {
             same++;
         }
+        // More than a typing notice went: the chat was cleared
+        if (same < shownChat.Count - 1)
+        {
+            screen.WriteLine("chat cleared");
+            same = 0;
+        }
         for (int i = same; i < chat.Count; i++)
         {
             screen.WriteLine("chat: " + chat[i]);
@@ -348,7 +354,7 @@ public class Host
 
     static string Point(Vector3 _position)
     {
-        return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", _position.x, _position.y);
+        return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", Math.Round(_position.x, 2) + 0.0, Math.Round(_position.y, 2) + 0.0);
     }
 
     #region Scene building
