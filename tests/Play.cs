@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using TMPro;
 using UnityEngine;
@@ -43,7 +44,12 @@ public class Play
     protected void Reach(string _tagIdent)
     {
         Vector3 at = Curio(_tagIdent).transform.position;
-        Do("wait 13", $"click {at.x} {at.y}", "wait 9");
+        Do("wait 13", FormattableString.Invariant($"click {at.x} {at.y}"), "wait 10");
+    }
+
+    protected void At(float _x, float _y)
+    {
+        Assert.True(Vector2.Distance(diver, new Vector2(_x, _y)) < 0.01f, $"the diver is at {diver.x}, {diver.y}");
     }
 
     protected float Bar(int _slot)
