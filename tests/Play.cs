@@ -47,6 +47,23 @@ public class Play
         Do("wait 13", FormattableString.Invariant($"click {at.x} {at.y}"), "wait 10");
     }
 
+    // What the game logged while the play ran
+    protected static string Logged(Action _play)
+    {
+        TextWriter error = Console.Error;
+        StringWriter log = new StringWriter();
+        Console.SetError(log);
+        try
+        {
+            _play();
+        }
+        finally
+        {
+            Console.SetError(error);
+        }
+        return log.ToString();
+    }
+
     protected void At(float _x, float _y)
     {
         Assert.True(Vector2.Distance(diver, new Vector2(_x, _y)) < 0.01f, $"the diver is at {diver.x}, {diver.y}");

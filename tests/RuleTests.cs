@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -63,19 +61,8 @@ public class RuleTests : Play
         manager.CheckFoodEat();
         Assert.Equal(0, data.foodCount);
         Assert.Equal(2, data.salvorTreasureCount);
-        TextWriter error = Console.Error;
-        StringWriter log = new StringWriter();
-        Console.SetError(log);
-        try
-        {
-            manager.CheckFoodEat();
-        }
-        finally
-        {
-            Console.SetError(error);
-        }
+        Assert.Contains("GAME OVER", Logged(manager.CheckFoodEat));
         Assert.Equal(-2, data.salvorTreasureCount);
-        Assert.Contains("GAME OVER", log.ToString());
     }
 
     [Fact]
@@ -115,19 +102,11 @@ public class RuleTests : Play
     {
         CurioScript trash = Curio("trash");
         trash.interactionText.chatConversation[1].initialSpeak.languages[0] = "No Such Echo";
-        TextWriter error = Console.Error;
-        StringWriter log = new StringWriter();
-        Console.SetError(log);
-        try
+        Assert.Contains("Did not recognize: No Such Echo", Logged(() =>
         {
             Reach("trash");
             Do("yes", "wait 10");
-        }
-        finally
-        {
-            Console.SetError(error);
-        }
-        Assert.Contains("Did not recognize: No Such Echo", log.ToString());
+        }));
         Assert.False(trash.gameObject.activeSelf);
     }
 }
