@@ -17,7 +17,7 @@ using static GameManager;
 
 public class Host
 {
-    public const float frameTime = 0.02f;
+    const float frameTime = 0.02f;
     public readonly GameManager manager;
     public readonly GameObject diver;
     public readonly List<CurioScript> curios = new List<CurioScript>();

@@ -183,7 +183,7 @@ namespace UnityEngine
     // An orthographic camera looking at the screen's centre from its own position.
     public class Camera : Component
     {
-        public float orthographicSize = 5f;
+        const float orthographicSize = 5f;
         float UnitsPerPixel => orthographicSize * 2f / Screen.height;
 
         public Vector3 ScreenToWorldPoint(Vector3 _screen)
