@@ -195,7 +195,7 @@ public class Host
         Serialized("inputClick", inputClick);
 
         // The navmesh is baked once, as the editor does
-        ((NavMeshSurface)manager.pluggableList.Find(_plug => _plug.tag == "navMeshSurface").component).BuildNavMesh();
+        Plugged<NavMeshSurface>("navMeshSurface").BuildNavMesh();
 
         foreach (CurioScript cS in curios)
         {
@@ -301,9 +301,10 @@ public class Host
         List<string> chat = new List<string>();
         foreach (string chatLine in Plugged<TextMeshProUGUI>("chatText").text.Split('\n'))
         {
-            if (Shown(chatLine) != "")
+            string shownLine = Shown(chatLine);
+            if (shownLine != "")
             {
-                chat.Add(Shown(chatLine));
+                chat.Add(shownLine);
             }
         }
         int same = 0;
