@@ -21,6 +21,8 @@ public class Host
     public readonly GameManager manager;
     public readonly GameObject diver;
     public readonly List<CurioScript> curios = new List<CurioScript>();
+    readonly Dictionary<CurioScript, string> shownCurios = new Dictionary<CurioScript, string>();
+    readonly GameObject echoPanel;
     readonly InputAction inputClick = new InputAction();
     readonly List<TextMeshProUGUI> texts = new List<TextMeshProUGUI>();
     readonly Dictionary<TextMeshProUGUI, string> shownTexts = new Dictionary<TextMeshProUGUI, string>();
@@ -79,7 +81,7 @@ public class Host
         // The interface
         Transform hud = Node("HUD").transform;
         GameObject yesAndNoButtons = Node("YesAndNoButtons", hud);
-        GameObject echoPanel = Node("EchoPanel", hud);
+        echoPanel = Node("EchoPanel", hud);
         Image echoFrame = Add<Image>("EchoFrame", echoPanel.transform);
         Image echoImage = Add<Image>("EchoImage", echoFrame.transform);
         echoPanel.SetActive(false);
@@ -234,6 +236,9 @@ public class Host
                 case "echo":
                     manager.TapEchoGraph();
                     break;
+                case "close":
+                    echoPanel.SetActive(false);
+                    break;
                 case "pay":
                     manager.PayOutMission();
                     break;
@@ -281,7 +286,7 @@ public class Host
         }
         catch (Exception _exception) when (_exception is FormatException || _exception is IndexOutOfRangeException)
         {
-            screen.WriteLine("usage: click X Y, yes, no, echo, pay, restart, options, start, save, load, delete, volume V, cut V, language N, wait S");
+            screen.WriteLine("usage: click X Y, yes, no, echo, close, pay, restart, options, start, save, load, delete, volume V, cut V, language N, wait S");
             return;
         }
         Frame();
@@ -336,6 +341,17 @@ public class Host
                 shownTexts[text] = text.text;
                 screen.WriteLine(text.name + ": " + Shown(text.text));
             }
+        }
+
+        // The curios revealed, identified, gone or back since the last frame
+        foreach (CurioScript cS in curios)
+        {
+            string state = cS.gameObject.activeInHierarchy ? cS.displaySprite.sprite?.name : "gone";
+            if (shownCurios.TryGetValue(cS, out string shown) && shown != state)
+            {
+                screen.WriteLine(cS.name + ": " + state);
+            }
+            shownCurios[cS] = state;
         }
     }
 

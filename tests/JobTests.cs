@@ -152,8 +152,7 @@ public class JobTests : Play
         Assert.True(panel.activeSelf);
         Do("wait 20");
         Assert.Equal("Rusted Hull", echoImage);
-        panel.SetActive(false);
-        Do("wait 1.1");
+        Do("close", "wait 1.1");
         Assert.Equal("Idle Search", echoImage);
     }
 
