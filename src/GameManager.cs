@@ -120,6 +120,8 @@ public partial class GameManager : MonoBehaviour
     #region Fog of War
 
     public Texture2D fogOfWarTexture;
+    // The mask sprite built last from the texture
+    Sprite fogOfWarSprite;
     // Keeps track of scales
     Vector2 worldScale;
     Vector2Int pixelScale;
@@ -467,6 +469,11 @@ public partial class GameManager : MonoBehaviour
                     }
                     i++;
                 }
+                // No entry is left for the chosen branch
+                if (i == _textCartridge.chatConversation.Length)
+                {
+                    yield break;
+                }
                 SetActiveYesAndNoButtons(false);
 
                 // Entries that have speech lines run the typing display first. Entries with no
@@ -638,8 +645,8 @@ public partial class GameManager : MonoBehaviour
         }
         // Speed multiplier from carried load: at or below 10 items it is 1; above that each extra
         // item takes 8% off. Example: 6 treasure plus 7 equipment is 13, (13-10)*0.08 = 0.24, so
-        // 0.76. At 23 items it reaches zero and past that it goes negative.
-        return   ( (((currentMissionTreasure + gameData.equipmentCount) - 10) * 0.08f) * -1f  + 1f) ;
+        // 0.76. At 23 items it reaches zero and stays there, so the speed never goes negative.
+        return   Mathf.Max( (((currentMissionTreasure + gameData.equipmentCount) - 10) * 0.08f) * -1f  + 1f, 0f) ;
     }
 
     public float GetPlayerMultiSpeed(float _multi)
@@ -999,9 +1006,9 @@ public partial class GameManager : MonoBehaviour
             
             return;
         }
-         // The ray starts at the click point; a 2D raycast with zero length still returns the
-         // collider under the point.
-         moveDestinationHit = Physics2D.Raycast(_mousePos, Vector3.forward + (Vector3)_mousePos);
+         // The ray starts at the click point; Vector3.forward has no 2D part, so the raycast has
+         // zero length and returns only the collider under the point.
+         moveDestinationHit = Physics2D.Raycast(_mousePos, Vector3.forward);
         if (!moveDestinationHit.collider)
         {
             return;
@@ -1470,10 +1477,10 @@ public partial class GameManager : MonoBehaviour
         AudioSource audiosource = null;
         IEnumerator CastSound()
         {
-            if (audiosource)
+            if (audiosource && audiosource.clip)
         {
-            // The source is freed after one clip length. Since pitch can be changed after the
-            // call, a lower pitch can cut the sound off.
+            // The source is freed after one clip length, or at once with no clip. Since pitch can
+            // be changed after the call, a lower pitch can cut the sound off.
             yield return new WaitForSeconds(audiosource.clip.length);
         }
             spawnedClip.gameObject.SetActive(false);
@@ -1532,7 +1539,7 @@ public partial class GameManager : MonoBehaviour
     public AudioClip CastStepSound(Vector3 _pos)
     {
         // If the collider isn't in the path, a curio is, the player didnt hit a valid step collider. These colliders are named "WaterSurface", "MetalSurface", "DirtSurface", and "StoneSurface" respectively
-        RaycastHit2D[] hitAll = Physics2D.RaycastAll(_pos, Vector3.forward + _pos);
+        RaycastHit2D[] hitAll = Physics2D.RaycastAll(_pos, Vector3.forward);
          for (int i = 0; i < hitAll.Length; i++)
         {
             switch(hitAll[i].collider.gameObject.tag){
@@ -1744,11 +1751,17 @@ public partial class GameManager : MonoBehaviour
 
     void CreateSprite()
     {
-        ((SpriteMask)GetComponentByTag("FOWSpriteMask")).sprite = Sprite.Create(
+        // The sprite built last time is destroyed, so the reveal loop does not pile up sprites.
+        if (fogOfWarSprite)
+        {
+            Destroy(fogOfWarSprite);
+        }
+        fogOfWarSprite = Sprite.Create(
                 fogOfWarTexture,
                 new Rect(0f, 0f, fogOfWarTexture.width, fogOfWarTexture.height),
                 Vector2.one * 0.5f,
                 100f);
+        ((SpriteMask)GetComponentByTag("FOWSpriteMask")).sprite = fogOfWarSprite;
     }
 
 

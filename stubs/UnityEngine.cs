@@ -10,11 +10,18 @@ namespace UnityEngine
 {
     public class Object
     {
+        bool destroyed;
         public virtual string name { get; set; }
 
+        // A destroyed object reads as false, as in the engine.
         public static implicit operator bool(Object _object)
         {
-            return !ReferenceEquals(_object, null);
+            return !ReferenceEquals(_object, null) && !_object.destroyed;
+        }
+
+        public static void Destroy(Object _object)
+        {
+            _object.destroyed = true;
         }
 
         // Copies the object with its components under the parent, as the engine's Instantiate does.
@@ -266,6 +273,11 @@ namespace UnityEngine
         public static float Clamp01(float _value)
         {
             return Math.Clamp(_value, 0f, 1f);
+        }
+
+        public static float Max(float _a, float _b)
+        {
+            return Math.Max(_a, _b);
         }
 
         public static float Sqrt(float _value)

@@ -107,6 +107,9 @@ public class JobTests : Play
         manager.gameData.equipmentCount = 13;
         Do("wait 13", "click 4 0", "wait 1");
         Assert.Equal(2f * 0.76f, manager.GetPlayerSpeed(), 3);
+        manager.gameData.equipmentCount = 30;
+        Do("wait 2");
+        Assert.Equal(0f, manager.GetPlayerSpeed());
     }
 
     [Fact]
@@ -169,6 +172,7 @@ public class JobTests : Play
         Assert.Contains(manager.runTimeAudioPrefabs, _source => _source.clip.name == "OptionsButtonClicked" && _source.volume == 0.3f);
         Assert.Null(manager.CastAudioClip(manager.allSounds[0].respectiveAudioClip, diver, false));
         Assert.Equal(sources, manager.pools[0].childCount);
+        Assert.False(manager.CastAudioClip(manager.CastStepSound(Curio("talk").transform.position), diver).gameObject.activeSelf);
         Do("click 5.5 -2.5", "wait 8");
         Assert.True(host.Plugged<ParticleSystem>("smallWaterRippleParticleSystem").isPlaying);
     }
@@ -197,6 +201,7 @@ public class JobTests : Play
         Sprite mask = host.Plugged<SpriteMask>("FOWSpriteMask").sprite;
         Do("wait 0.2");
         Assert.NotSame(mask, host.Plugged<SpriteMask>("FOWSpriteMask").sprite);
+        Assert.False((bool)mask);
         Assert.Same(manager.fogOfWarTexture, host.Plugged<SpriteMask>("FOWSpriteMask").sprite.texture);
     }
 
