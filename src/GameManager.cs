@@ -106,8 +106,8 @@ public partial class GameManager : MonoBehaviour
     Coroutine spikeSpeedCor;
     Coroutine busyCoroutine;
     Coroutine hSceneCoolDown;
-    float speedCheckShuffleCart = 0f;
-    float autoPilotShuffleCart = 0f;
+    float nextSpeedCheckTime = 0f;
+    float autoPilotStartTime = 0f;
     bool autoPilot = false;
 
 
@@ -187,7 +187,7 @@ public partial class GameManager : MonoBehaviour
                     }
                     currentAction = SalvorAction.Wading;
                     SetPlayerSpeedWithMulti(0.8f);
-                    RestartShuffleCartCheck();
+                    RestartSpeedCheck();
                 }
             }
             else if (navHit.mask == 16)
@@ -200,7 +200,7 @@ public partial class GameManager : MonoBehaviour
                     // Entering deep water drops speed sharply and ramps it back up (see
                     // HardDropPlayerSpeedWithMulti).
                     HardDropPlayerSpeedWithMulti(0.4f);
-                    RestartShuffleCartCheck();
+                    RestartSpeedCheck();
                 }
             }
             else if (navHit.mask != 8 && navHit.mask != 16)
@@ -215,7 +215,7 @@ public partial class GameManager : MonoBehaviour
                         CastAudioClip(GetAudioClipByName("ExitWater"), playerAgent.transform.position);
                         ApplyEventToEchoWaitList("Idle Search", player.transform,false,false);
                         HardDropPlayerSpeedWithMulti(1f);
-                        RestartShuffleCartCheck();
+                        RestartSpeedCheck();
                     }
                 }
             }
@@ -224,7 +224,7 @@ public partial class GameManager : MonoBehaviour
             // Every 2 s, re-applies the speed for the current state in case weight or autopilot
             // changed it. Each water transition pushes this check back by 2 s so the hard-drop
             // ramp can finish first.
-            if (speedCheckShuffleCart < Time.realtimeSinceStartup)
+            if (nextSpeedCheckTime < Time.realtimeSinceStartup)
             {
                 if (currentAction == SalvorAction.Free && GetPlayerMultiSpeed(1f) != GetPlayerSpeed())
                 {
@@ -238,7 +238,7 @@ public partial class GameManager : MonoBehaviour
                 {
                     SetPlayerSpeedWithMulti(0.4f);
                 }
-                RestartShuffleCartCheck();
+                RestartSpeedCheck();
             }
 
 
@@ -338,7 +338,7 @@ public partial class GameManager : MonoBehaviour
 
         // With no click for the delay set in RestartGame (30 s) or by a click (15 s), autopilot
         // turns on.
-        if (!autoPilot && autoPilotShuffleCart < Time.realtimeSinceStartup)
+        if (!autoPilot && autoPilotStartTime < Time.realtimeSinceStartup)
         {
             SetAutoPilot(true);
         }
@@ -356,11 +356,11 @@ public partial class GameManager : MonoBehaviour
         for (int i = 0; i < spectrumData.Length; i++)
         {
             float amountPositive = 0f;
-            float strenth = 50000f;
+            float strength = 50000f;
             LineRenderer targetBeam = (LineRenderer)GetComponentByTag("audioSpectrumBeam");
             // Scales a small spectrum value into a beam height capped at 70. Example: 0.001 *
             // 50000 = 50, so the height is 50.
-            if ((amountPositive = ((spectrumData[100]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[100]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
@@ -369,58 +369,58 @@ public partial class GameManager : MonoBehaviour
             targetBeam.SetPosition(1, targetBeam.GetPosition(1) + new Vector3(0f, amountPositive - targetBeam.GetPosition(1).y, 0f));
 
 
-            if ((amountPositive = ((spectrumData[80]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[80]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             // Even points point down, so the beam zig-zags around the centre line.
             targetBeam.SetPosition(2, targetBeam.GetPosition(2) + new Vector3(0f, (amountPositive * -1) - targetBeam.GetPosition(2).y, 0f));
 
-            if ((amountPositive = ((spectrumData[60]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[60]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             targetBeam.SetPosition(3, targetBeam.GetPosition(3) + new Vector3(0f, amountPositive - targetBeam.GetPosition(3).y, 0f));
 
-            if ((amountPositive = ((spectrumData[40]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[40]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             targetBeam.SetPosition(4, targetBeam.GetPosition(4) + new Vector3(0f, (amountPositive* -1) - targetBeam.GetPosition(4).y, 0f));
 
-            if ((amountPositive = ((spectrumData[20]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[20]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             targetBeam.SetPosition(5, targetBeam.GetPosition(5) + new Vector3(0f, amountPositive - targetBeam.GetPosition(5).y, 0f));
 
-            if ((amountPositive = ((spectrumData[30]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[30]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             targetBeam.SetPosition(6, targetBeam.GetPosition(6) + new Vector3(0f, (amountPositive * -1) - targetBeam.GetPosition(6).y, 0f));
 
 
-            if ((amountPositive = ((spectrumData[50]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[50]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             targetBeam.SetPosition(7, targetBeam.GetPosition(7) + new Vector3(0f, amountPositive - targetBeam.GetPosition(7).y, 0f));
 
-            if ((amountPositive = ((spectrumData[70]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[70]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             targetBeam.SetPosition(8, targetBeam.GetPosition(8) + new Vector3(0f, (amountPositive * -1) - targetBeam.GetPosition(8).y, 0f));
 
 
-            if ((amountPositive = ((spectrumData[90]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[90]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
             targetBeam.SetPosition(9, targetBeam.GetPosition(9) + new Vector3(0f, amountPositive - targetBeam.GetPosition(9).y, 0f));
 
-            if ((amountPositive = ((spectrumData[110]) * strenth)) > 70f)
+            if ((amountPositive = ((spectrumData[110]) * strength)) > 70f)
             {
                 amountPositive = 70f;
             }
@@ -697,16 +697,16 @@ public partial class GameManager : MonoBehaviour
         spikeSpeedCor = StartCoroutine(Drop());
     }
 
-    void RestartShuffleCartCheck()
+    void RestartSpeedCheck()
     {
-        speedCheckShuffleCart = Time.realtimeSinceStartup + 2f;
+        nextSpeedCheckTime = Time.realtimeSinceStartup + 2f;
     }
     
     void MarkBusy(float _time = 8f)
     {
         // Locks the diver for _time plus up to 1 s at random, then always sets the state back to
         // Free whatever it was before.
-        IEnumerator ignorePlller()
+        IEnumerator IgnorePlayer()
         {
             // Ignore player movement for the assigned time
             currentAction = SalvorAction.CantMove;
@@ -724,7 +724,7 @@ public partial class GameManager : MonoBehaviour
         {
             StopCoroutine(busyCoroutine);
         }
-      busyCoroutine =  StartCoroutine(ignorePlller());
+      busyCoroutine =  StartCoroutine(IgnorePlayer());
 
     }
     /// <summary>
@@ -769,8 +769,8 @@ public partial class GameManager : MonoBehaviour
             {
                 StopCoroutine(hSceneCoolDown);
             }
-          hSceneCoolDown =  StartCoroutine(IEnumerator());
-            IEnumerator IEnumerator()
+          hSceneCoolDown =  StartCoroutine(CoolDown());
+            IEnumerator CoolDown()
             {
                 yield return new WaitForSeconds(20f);
                 // While the echo graph panel is open, the image is not changed, so the player does
@@ -1072,7 +1072,7 @@ public partial class GameManager : MonoBehaviour
     public void RestartGame()
     {
         // Autopilot stays off for the first 30 s of a mission.
-        autoPilotShuffleCart = Time.realtimeSinceStartup + 30f;
+        autoPilotStartTime = Time.realtimeSinceStartup + 30f;
         if(gameData.chosenLanguage == 1)
         {
             SetLanguage(1);
@@ -1241,10 +1241,10 @@ public partial class GameManager : MonoBehaviour
         {
             DisplayText("pc", GetTextByTag("You take an echograph of the situation...", gameData.chosenLanguage));
             yield return new WaitForSeconds(1.5f);
-            Image _img = GetComponentByTag("echoGraphDisplayImage").transform.parent.GetComponent<Image>();
+            Image echoFrame = GetComponentByTag("echoGraphDisplayImage").transform.parent.GetComponent<Image>();
 
-            _img.fillAmount = 1;
-            _img.transform.parent.gameObject.SetActive(true);
+            echoFrame.fillAmount = 1;
+            echoFrame.transform.parent.gameObject.SetActive(true);
         }
     }
 
@@ -1257,7 +1257,7 @@ public partial class GameManager : MonoBehaviour
             // Subscribed once, from the first FixedUpdate. A click sets autopilot back 15 s and
             // turns it off.
             inputClick.started += ctx => {
-                    MouseClick(mainCam.ScreenToWorldPoint(Input.mousePosition)); autoPilotShuffleCart = Time.realtimeSinceStartup + 15f; if (autoPilot) { SetAutoPilot(false); };
+                    MouseClick(mainCam.ScreenToWorldPoint(Input.mousePosition)); autoPilotStartTime = Time.realtimeSinceStartup + 15f; if (autoPilot) { SetAutoPilot(false); };
              };
         }
 
@@ -1329,8 +1329,8 @@ public partial class GameManager : MonoBehaviour
 
     public void ClearTextBox()
     {
-        TextMeshProUGUI chatText2 = (TextMeshProUGUI)GetComponentByTag("chatText");
-        chatText2.text = "";
+        TextMeshProUGUI chatText = (TextMeshProUGUI)GetComponentByTag("chatText");
+        chatText.text = "";
     }
 
     #endregion
@@ -1606,35 +1606,35 @@ public partial class GameManager : MonoBehaviour
     {
         // Pairs of English/Japanese strings. The entry for a UI item is at language + 2*slot, so a
         // new item needs both strings and the pair order kept.
-        string[] _muh = { "Tap Echo Graph","タップ・エコー・グラフ", "Screen Effects", "スクリーン効果","Volume","ボリューム","Your salvor will consume up to 4 servings per mission and buy the remainder.",
+        string[] textPairs = { "Tap Echo Graph","タップ・エコー・グラフ", "Screen Effects", "スクリーン効果","Volume","ボリューム","Your salvor will consume up to 4 servings per mission and buy the remainder.",
             "サルヴァーは1回のミッションで4人前まで消費し、残りを購入する。", "Drag the bar to change your cut amount.","バーをドラッグしてサルボーの給料を変更する。", "Mission Revenue Split",
             "ミッション収入配分", "Pay Out","ペイアウト", "Restart Demo","デモ再開","Thank you for playing the demo!","デモをプレーしてくれてありがとう！","What your Echo Graph detected:","エコー・グラフが検出したもの"
         ,gameData.playerChosenName,gameData.playerChosenName,gameData.salvorName[gameData.chosenSalvorName],gameData.salvorNameJP[gameData.chosenSalvorName]};
         gameData.chosenLanguage = _language;
             int iterate = _language;
-            translateableUI[0].text = _muh[iterate];
+            translateableUI[0].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[1].text = _muh[iterate];
+            translateableUI[1].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[2].text = _muh[iterate];
+            translateableUI[2].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[3].text = _muh[iterate];
+            translateableUI[3].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[4].text = _muh[iterate];
+            translateableUI[4].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[5].text = _muh[iterate];
+            translateableUI[5].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[6].text = _muh[iterate];
+            translateableUI[6].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[7].text = _muh[iterate];
+            translateableUI[7].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[8].text = _muh[iterate];
+            translateableUI[8].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[9].text = _muh[iterate];
+            translateableUI[9].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[10].text = _muh[iterate];
+            translateableUI[10].text = textPairs[iterate];
              iterate += 2;
-            translateableUI[11].text = _muh[iterate];
+            translateableUI[11].text = textPairs[iterate];
 
         ClearTextBox();
     }
