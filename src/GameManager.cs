@@ -141,7 +141,7 @@ public partial class GameManager : MonoBehaviour
         // Cache the main camera and the player
         mainCam = GetComponent<Camera>();
         player = GameObject.FindGameObjectWithTag("Player");
-        playerAgent = player.gameObject.GetComponent<NavMeshAgent>();
+        playerAgent = player.GetComponent<NavMeshAgent>();
         startSpeed = playerAgent.speed;
         playerAgent.updateRotation = false;
         playerAgent.updateUpAxis = false;
@@ -889,7 +889,7 @@ public partial class GameManager : MonoBehaviour
                     yield return new WaitForSeconds(4f);
                     break;
                 default:
-                    Debug.LogError("Didn't recognize tagIdent: " + cS.GetComponent<CurioScript>().tagIdent);
+                    Debug.LogError("Didn't recognize tagIdent: " + cS.tagIdent);
 
                     break;
 
@@ -925,7 +925,7 @@ public partial class GameManager : MonoBehaviour
                 case "door":
                     break;
                 default:
-                    Debug.LogError("Didn't recognize tagIdent: " + cS.GetComponent<CurioScript>().tagIdent);
+                    Debug.LogError("Didn't recognize tagIdent: " + cS.tagIdent);
                     break;
             }
 
@@ -1367,10 +1367,9 @@ public partial class GameManager : MonoBehaviour
             float stopTimer = Time.realtimeSinceStartup + _time;
                 while (Time.realtimeSinceStartup < stopTimer)
                 {
-                    // The sign flip makes the first alpha step 0, then each step adds 0.05 up to
-                    // 0.95 before the next loop starts again.
-                    float dir = 0.05f;
-                    dir = dir * -1;
+                    // Starting one step below 0 makes the first alpha 0, then each step adds 0.05 up
+                    // to 0.95 before the next loop starts again.
+                    float dir = -0.05f;
                     if (sR != null)
                     {
                         for (float i = 0; i < 20f; i++)
@@ -1405,7 +1404,7 @@ public partial class GameManager : MonoBehaviour
     {
         IEnumerator IEDisplayEnum()
         {
-            GetComponentByTag("consoleText").transform.gameObject.SetActive(true);
+            GetComponentByTag("consoleText").gameObject.SetActive(true);
             ((TextMeshProUGUI)GetComponentByTag("consoleText")).text = _text;
             for (int z = 0; z < _flashes; z++)
             {
@@ -1424,7 +1423,7 @@ public partial class GameManager : MonoBehaviour
                     yield return null;
                 }
             }
-            GetComponentByTag("consoleText").transform.gameObject.SetActive(false);
+            GetComponentByTag("consoleText").gameObject.SetActive(false);
             yield break;
         }
 
@@ -1474,14 +1473,13 @@ public partial class GameManager : MonoBehaviour
     public AudioSource CastAudioClip(AudioClip _clip,Vector3 _pos, bool _stackSounds = true)
     {
         AudioSource spawnedClip = null;
-        AudioSource audiosource = null;
         IEnumerator CastSound()
         {
-            if (audiosource && audiosource.clip)
+            if (spawnedClip.clip)
         {
             // The source is freed after one clip length, or at once with no clip. Since pitch can
             // be changed after the call, a lower pitch can cut the sound off.
-            yield return new WaitForSeconds(audiosource.clip.length);
+            yield return new WaitForSeconds(spawnedClip.clip.length);
         }
             spawnedClip.gameObject.SetActive(false);
             activeAudioClips--;
@@ -1504,15 +1502,14 @@ public partial class GameManager : MonoBehaviour
                 spawnedClip = Instantiate(runTimeAudioPrefabs[0].gameObject, pools[0]).GetComponent<AudioSource>();
                 runTimeAudioPrefabs.Add(spawnedClip);
             }
-            audiosource = spawnedClip.GetComponent<AudioSource>();
             spawnedClip.transform.position = _pos;
             spawnedClip.gameObject.SetActive(true);
             activeAudioClips++;
-            audiosource.clip = (_clip);
-            audiosource.pitch = 1;
-            audiosource.volume = gameData.chosenVolume;
+            spawnedClip.clip = _clip;
+            spawnedClip.pitch = 1;
+            spawnedClip.volume = gameData.chosenVolume;
 
-            audiosource.Play();
+            spawnedClip.Play();
             StartCoroutine(CastSound());
 
         }
@@ -1805,7 +1802,7 @@ public partial class GameManager : MonoBehaviour
         // Any earlier loop is stopped first so a restart never leaves two reveal loops running.
         fogOfWarCoroutine = StartCoroutine(CheckFogOfWar(0.15f));
 
-        GetComponentByTag("SecondaryFOW").transform.localScale = new Vector2(startSightDistance*currentSightDistanceMulti, startSightDistance*currentSightDistanceMulti) * 1f;
+        GetComponentByTag("SecondaryFOW").transform.localScale = new Vector2(startSightDistance*currentSightDistanceMulti, startSightDistance*currentSightDistanceMulti);
     }
 
     void CalculateSightRange()
