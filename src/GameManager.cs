@@ -203,20 +203,15 @@ public partial class GameManager : MonoBehaviour
                     RestartSpeedCheck();
                 }
             }
-            else if (navHit.mask != 8 && navHit.mask != 16)
+            else
             {
                 if (currentAction == SalvorAction.Wading || currentAction == SalvorAction.Swimming)
                 {
-                    // Always true inside this branch, because Wading and Swimming are the only
-                    // states that get here.
-                    if (currentAction != SalvorAction.CantMove)
-                    {
-                        currentAction = SalvorAction.Free;
-                        CastAudioClip(GetAudioClipByName("ExitWater"), playerAgent.transform.position);
-                        ApplyEventToEchoWaitList("Idle Search", player.transform,false,false);
-                        HardDropPlayerSpeedWithMulti(1f);
-                        RestartSpeedCheck();
-                    }
+                    currentAction = SalvorAction.Free;
+                    CastAudioClip(GetAudioClipByName("ExitWater"), playerAgent.transform.position);
+                    ApplyEventToEchoWaitList("Idle Search", player.transform,false,false);
+                    HardDropPlayerSpeedWithMulti(1f);
+                    RestartSpeedCheck();
                 }
             }
 
@@ -288,9 +283,7 @@ public partial class GameManager : MonoBehaviour
                     CurioScript cS = cols[i].gameObject.GetComponent<CurioScript>();
                     if (cols[i].tag == "CurioObject" && cS != null && !cS.identified)
                     {
-                        // The same null test is made twice; the effect is one identifyText null
-                        // check.
-                        if (cS.identifyText != null && cS.identifyText != null)
+                        if (cS.identifyText != null)
                         {
                             cS.displaySprite.sprite = cS.identifiedSprite;
                             PluginTextCartridge(cS.identifyText,cols[i].transform,true);
@@ -976,8 +969,7 @@ public partial class GameManager : MonoBehaviour
     {
         IEnumerator DelaySet()
         {
-            // The single & evaluates both sides; the outcome is the same as && here.
-            if (moveDestinationHit.collider != null & _effects)
+            if (moveDestinationHit.collider != null && _effects)
             {
                 CastAudioClip(GetAudioClipByName("ConfirmWalkPoint"),player.transform.position);
 
@@ -992,12 +984,7 @@ public partial class GameManager : MonoBehaviour
         }
         if (_effects)
         {
-        GetComponentByTag("clickMovementParticleSystem").transform.position = _mousePos;
-
-        }
-
-        if (_effects)
-        {
+            GetComponentByTag("clickMovementParticleSystem").transform.position = _mousePos;
             ((ParticleSystem)GetComponentByTag("clickMovementParticleSystem")).Play();
         }
         // While busy the click still shows particles but does not move the diver.
@@ -2028,9 +2015,7 @@ public partial class GameManager : MonoBehaviour
         public string tag = "untagged";
 
     }
-    #endregion
 
-    #region Classes
     [System.Serializable]
     public class LevelAndData
     {
