@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// One short test a job of shared/JOBS.md, played as the player plays it.
+/// One short test for each job the game sets out to do, played as the player plays it.
 /// </summary>
 public class JobTests : Play
 {
