@@ -616,10 +616,11 @@ public partial class GameManager : MonoBehaviour
         Collider2D[] cols = Physics2D.OverlapCircleAll(player.transform.position, 999f, layerMask: 64);
         for (int i = 0; i < cols.Length; i++)
         {
-            if (Vector2.Distance(cols[i].transform.position, player.transform.position) < shortestDistance)
+            float distance = Vector2.Distance(cols[i].transform.position, player.transform.position);
+            if (distance < shortestDistance)
             {
                 closestCurio = cols[i].gameObject;
-                shortestDistance = Vector2.Distance(cols[i].transform.position, player.transform.position);
+                shortestDistance = distance;
             }
         }
         return closestCurio;
